@@ -587,9 +587,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
                 AddToBuffer(FTDI_CMD_Set_Data_bits_LowByte);
             AddToBuffer(State);
             AddToBuffer(currentDirection);
-            // The send status is discarded and FT_OTHER_ERROR is always returned, so callers
-            // cannot use this result to detect success.
-            SendCommandToDevice();
+            ftStatus = SendCommandToDevice();
             return ftStatus;
         }
 
