@@ -34,7 +34,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// Starts unsignaled; Open sets it, so Wait only blocks between a SetBusy and the matching
         /// ReleaseBusy.
         /// </summary>
-        private AutoResetEvent resetEvent = new AutoResetEvent(false); 
+        private ManualResetEvent resetEvent = new ManualResetEvent(false); 
 
         /// <summary>
         /// FTDI device handler.
@@ -60,6 +60,13 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// Global internal variable that represents the current state of the FTDI device data bits direction.
         /// </summary>
         public byte globalCurrentDirection { get; set; }
+
+        /// <summary>
+        /// The high byte's own images of its data bits and their direction, for SetPin and
+        /// SetPinDirection.
+        /// </summary>
+        private byte highCurrentState;
+        private byte highCurrentDirection;
 
         /// <summary>
         /// Total number of AC switches of chiller main/backup
@@ -102,8 +109,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         public uint dwNumBytesRead;
 
         /// <summary>
-        /// Static, so ReadPort and ReadDataBit are serialized across every FtdiPort instance in the
-        /// process, not just per device.
+        /// Static, so ReadPort, ReadDataBit and the pin group sets are serialized across every
+        /// FtdiPort instance in the process, not just per device.
         /// </summary>
         protected static object lockObject = new object();
         /// <summary>
@@ -384,8 +391,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
                     {                                              
                         ftStatus = DeviceHandler.CyclePort();                        
 
-                        // Returning here skips the counter reset below, so the unsent bytes stay
-                        // queued and are prepended to the next command.
+                        // The unsent bytes are dropped, not prepended to the next command.
+                        dwNumBytesToSend = 0;
                         return FTDI2XX.FT_STATUS.FT_EEPROM_WRITE_FAILED;
                     }
                 }
@@ -430,8 +437,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
                 } while (dwNumBytesToRead == 0 && ftStatus == FTDI2XX.FT_STATUS.FT_OK && cnt < 10);
 
                 // cnt below 10 means data or an error arrived before the last poll; reaching 10
-                // exactly, even with data on that poll, counts as a timeout.
-                if (cnt < 10)
+                // with no data counts as a timeout.
+                if (cnt < 10 || dwNumBytesToRead != 0)
                 {
                     // OR-ing status codes keeps the result non-OK if either call failed, but the
                     // combined value may not name a single FT_STATUS member.
@@ -511,15 +518,12 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
 
                 } while (dwNumBytesToRead == 0 && ftStatus == FTDI2XX.FT_STATUS.FT_OK && cnt < 10);
 
-                if (cnt < 10)
+                if (cnt < 10 || dwNumBytesToRead != 0)
                 {
-                    // Unlike ReadDataBitsByte_Ex, a timeout skips the read and falls through, so a
-                    // stale byInputBuffer[0] can be returned.
                     ftStatus |= DeviceHandler.Read(byInputBuffer, dwNumBytesToRead, ref dwNumBytesRead);
                 }
-                // Throws only when the status is bad and the count is not one; an OK timeout
-                // returns the old buffer content.
-                if (ftStatus != FTDI2XX.FT_STATUS.FT_OK && dwNumBytesToRead != 1)
+                // Throws when the status is bad and the count is not one, or when nothing came.
+                if ((ftStatus != FTDI2XX.FT_STATUS.FT_OK && dwNumBytesToRead != 1) || dwNumBytesToRead == 0)
                 {
                     throw new Exception("ReadPortByte");
                 }
@@ -581,13 +585,16 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         public FTDI2XX.FT_STATUS SetPinsGroup(bool PortHighLow, byte State, byte currentDirection)
         {
             FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OTHER_ERROR;
-            if (PortHighLow)
-                AddToBuffer(FTDI_CMD_Set_Data_bits_HighByte);
-            else
-                AddToBuffer(FTDI_CMD_Set_Data_bits_LowByte);
-            AddToBuffer(State);
-            AddToBuffer(currentDirection);
-            ftStatus = SendCommandToDevice();
+            lock (lockObject)
+            {
+                if (PortHighLow)
+                    AddToBuffer(FTDI_CMD_Set_Data_bits_HighByte);
+                else
+                    AddToBuffer(FTDI_CMD_Set_Data_bits_LowByte);
+                AddToBuffer(State);
+                AddToBuffer(currentDirection);
+                ftStatus = SendCommandToDevice();
+            }
             return ftStatus;
         }
 
@@ -619,23 +626,25 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         public FTDI2XX.FT_STATUS SetPin(bool PortHighLow, bool state, byte bitPos)
         {
             byte stateToSet = 0;
+            byte currentState = PortHighLow ? highCurrentState : globalCurrentState;
             
             if (state)
             {                
 
-                // globalCurrentState is one shared image for both bytes, so setting a bit on the
-                // high byte also changes what is later sent for the low byte.
-                stateToSet = (byte)(globalCurrentState | (byte)(1 << bitPos));                
+                stateToSet = (byte)(currentState | (byte)(1 << bitPos));                
             }
             else
             {
-                stateToSet = (byte)(globalCurrentState & (byte)(~(1 << bitPos)));                
+                stateToSet = (byte)(currentState & (byte)(~(1 << bitPos)));                
             }
 
             // Cached before the send, so the cache records the new state even if the write fails.
-            globalCurrentState = stateToSet;            
+            if (PortHighLow)
+                highCurrentState = stateToSet;
+            else
+                globalCurrentState = stateToSet;            
 
-            return SetPinsGroup(PortHighLow, stateToSet, globalCurrentDirection);
+            return SetPinsGroup(PortHighLow, stateToSet, PortHighLow ? highCurrentDirection : globalCurrentDirection);
         }
 
         /// <summary>
@@ -648,21 +657,25 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         public FTDI2XX.FT_STATUS SetPinDirection(bool PortHighLow, bool state, byte bitPos)
         {
             byte stateToSet;
+            byte currentDirection = PortHighLow ? highCurrentDirection : globalCurrentDirection;
 
             if (state)
             {                
                 // A set bit marks the pin as an output and a clear bit an input, e.g. direction
                 // 0x00 with bitPos 3 gives 0x08.
-                stateToSet = (byte)(globalCurrentDirection | (byte)(1 << bitPos));
+                stateToSet = (byte)(currentDirection | (byte)(1 << bitPos));
             }
             else
             {
-                stateToSet = (byte)(globalCurrentDirection & (byte)(~(1 << bitPos)));
+                stateToSet = (byte)(currentDirection & (byte)(~(1 << bitPos)));
             }
 
-            globalCurrentDirection = stateToSet;
+            if (PortHighLow)
+                highCurrentDirection = stateToSet;
+            else
+                globalCurrentDirection = stateToSet;
             
-            return SetPinsDirectionGroup(PortHighLow, globalCurrentState, globalCurrentDirection);
+            return SetPinsDirectionGroup(PortHighLow, PortHighLow ? highCurrentState : globalCurrentState, stateToSet);
         }
 
         /// <summary>
@@ -675,14 +688,17 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         public FTDI2XX.FT_STATUS SetPinsDirectionGroup(bool PortHighLow, byte currentState, byte Direction)
         {
             FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OTHER_ERROR;
-            if (PortHighLow)
-                AddToBuffer(FTDI_CMD_Set_Data_bits_HighByte);
-            else
-                AddToBuffer(FTDI_CMD_Set_Data_bits_LowByte);
+            lock (lockObject)
+            {
+                if (PortHighLow)
+                    AddToBuffer(FTDI_CMD_Set_Data_bits_HighByte);
+                else
+                    AddToBuffer(FTDI_CMD_Set_Data_bits_LowByte);
 
-            AddToBuffer(currentState);
-            AddToBuffer(Direction);
-            ftStatus = SendCommandToDevice();
+                AddToBuffer(currentState);
+                AddToBuffer(Direction);
+                ftStatus = SendCommandToDevice();
+            }
 
             return ftStatus;
         }
@@ -697,10 +713,12 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
 			dwNumBytesSent = 0;
 			dwNumBytesToRead = 0;
 			dwNumBytesRead = 0;
-            // Both shadows reset to zero, all inputs and all low, matching no command sent yet;
+            // The shadows of both bytes reset to zero, all inputs and all low, matching no command sent yet;
             // the device itself is not written here.
             globalCurrentState = 0x00;
             globalCurrentDirection = 0x00;
+            highCurrentState = 0x00;
+            highCurrentDirection = 0x00;
 
             byOutputBuffer = new byte[65536 + 2];
             byInputBuffer = new byte[65536 + 2];

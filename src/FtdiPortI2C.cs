@@ -177,7 +177,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper {
             // so the slave can drive the ACK.
             globalCurrentState &= 0xF8;
             AddToBuffer(globalCurrentState);
-            AddToBuffer((byte)((globalCurrentDirection & 0xFB) | 0x01)); //0000 0001
+            AddToBuffer((byte)((globalCurrentDirection & 0xF9) | 0x01)); //0000 0001
 
             // Length 0 means one bit is sampled on the rising edge.
             AddToBuffer(MSB_RISING_EDGE_CLOCK_BIT_IN);//Read 1 bit

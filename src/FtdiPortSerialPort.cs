@@ -133,13 +133,19 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         public void Write(byte[] buffer,int size)
         {
             uint dwBytesWritten = 0x00;
+            FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OTHER_ERROR;
             if (!isInitialized)
             {
                 throw new Exception(
                     "FTDI2XX driver is not initialized. Call 'Open' function prior to 'Write'");
             }
-            // The write status and the written count are both ignored.
-            DeviceHandler.Write(buffer, size, ref dwBytesWritten);
+            ftStatus = DeviceHandler.Write(buffer, size, ref dwBytesWritten);
+            if (ftStatus != FTDI2XX.FT_STATUS.FT_OK || dwBytesWritten != size)
+            {
+                throw new Exception(
+                    string.Format("Error in MCU_Card Write: {0:x8}. Bytes written = {1} of {2}", ftStatus,
+                                    dwBytesWritten, size));
+            }
         }
         /// <summary>
         /// Using this method to preform read operation on FTDI port.
@@ -158,8 +164,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
             }
 
             uint dwBytesRead = 0x00;
-            // One byte longer than requested, so the result always ends in an unused zero byte;
-            // after a timeout the tail past the bytes read also stays zero.
+            // One byte longer than requested; it is cut to the bytes read, so a read that times out
+            // gives fewer bytes rather than zeros.
             responseBytes = new byte[size + 1];
             ftStatus = DeviceHandler.Read(responseBytes, (uint)size, ref dwBytesRead);
             if (ftStatus != FTDI2XX.FT_STATUS.FT_OK)
@@ -168,6 +174,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
                     string.Format("Error in MCU_Card Read: {0:x8}. Byte array = {1}", ftStatus,
                                     BitConverter.ToString(responseBytes)));
             }
+            Array.Resize(ref responseBytes, (int)dwBytesRead);
             return responseBytes;
         }
         #endregion

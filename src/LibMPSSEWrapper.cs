@@ -9,9 +9,9 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// Option values passed as the options argument of DeviceRead and DeviceWrite. They are
         /// used as the native library defines them.
         /// </summary>
-        public const uint I2C_TRANSFER_OPTIONS_START_BIT = 0;
-        public const uint I2C_TRANSFER_OPTIONS_STOP_BIT = 1;
-        public const uint I2C_TRANSFER_OPTIONS_NACK_LAST_BYTE = 3;
+        public const uint I2C_TRANSFER_OPTIONS_START_BIT = 1;
+        public const uint I2C_TRANSFER_OPTIONS_STOP_BIT = 2;
+        public const uint I2C_TRANSFER_OPTIONS_NACK_LAST_BYTE = 8;
 
         /// <summary>
         /// Channel indexes from GetNumChannels are what OpenChannel and GetChannelInfo take.

@@ -711,11 +711,12 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// </summary>
         public void Close()
         {
-            // Calls SPI_Close only for a non-zero handle and ignores its status. The handle is not
-            // reset afterwards, so a second Close passes the same handle to the DLL again.
+            // Calls SPI_Close only for a non-zero handle and ignores its status. The handle is then
+            // reset, so a second Close does nothing.
             if (ftHandle != IntPtr.Zero)
             {
                 SPI_Close(ftHandle);
+                ftHandle = IntPtr.Zero;
             }
 
         }

@@ -21,6 +21,15 @@ typedef int BOOL;
 #define CHANNEL_COUNT 2
 #define FTC_FT2232H_DEVICE_TYPE 1
 #define FTC_BASE_CLOCK_HZ 12000000u
+#define I2C_START_BIT 1
+#define I2C_STOP_BIT 2
+#define I2C_NACK_LAST_BYTE 8
+
+/* A fault that a test sets on a channel with FTSTUB_SetFault; each open clears it. */
+#define FAULT_NONE 0
+#define FAULT_SILENT 1      /* the chip queues no reply to MPSSE commands */
+#define FAULT_NO_SLAVE 2    /* nothing on the bus drives the data line when a bit is read */
+#define FAULT_SHORT_WRITE 3 /* FT_Write takes one byte less than it is given, and reports it */
 
 typedef struct
 {
@@ -40,6 +49,8 @@ typedef struct
     queue slave;
     uint8_t lowValue, lowDirection, highValue, highDirection;
     DWORD clock;
+    int fault;
+    int transaction; /* libMPSSE: a slave is addressed and holds the bus until a stop */
 } channel;
 
 static channel channels[CHANNEL_COUNT] =
@@ -107,6 +118,8 @@ static void open_channel(channel *c, void **handle)
     c->rx.length = 0;
     c->slave.length = 0;
     c->clock = 0;
+    c->fault = FAULT_NONE;
+    c->transaction = 0;
     *handle = c;
 }
 
@@ -175,7 +188,10 @@ static void run_mpsse(channel *c, const uint8_t *bytes, DWORD count)
                 i += 1;
                 if (op & 0x20)
                 {
-                    push_byte(&c->rx, 0x00);
+                    /* The slave holds the data line low (an ACK); with no slave, pin 1 where it
+                       drives, else the pull-up, sets the line. */
+                    int low = c->fault != FAULT_NO_SLAVE || ((c->lowDirection & 0x02) && !(c->lowValue & 0x02));
+                    push_byte(&c->rx, low ? 0x00 : 0xFF);
                 }
                 if (op & 0x10)
                 {
@@ -301,9 +317,18 @@ DWORD FT_SetBitMode(void *handle, uint8_t mask, uint8_t mode)
 DWORD FT_Write(void *handle, const uint8_t *buffer, DWORD count, DWORD *written)
 {
     CHANNEL_OR_RETURN(c, handle);
+    if (c->fault == FAULT_SHORT_WRITE && count > 0)
+    {
+        count--;
+    }
     if (c->bitMode == MODE_MPSSE)
     {
+        DWORD queued = c->rx.length;
         run_mpsse(c, buffer, count);
+        if (c->fault == FAULT_SILENT)
+        {
+            c->rx.length = queued;
+        }
     }
     else
     {
@@ -357,6 +382,20 @@ DWORD FT_CyclePort(void *handle)
     CHANNEL_OR_RETURN(c, handle);
     (void)c;
     return STATUS_OK;
+}
+
+/* Not a D2XX call: lets a test give the channel with this serial number a fault until it is
+   opened again. */
+void FTSTUB_SetFault(const char *serial, int fault)
+{
+    int i;
+    for (i = 0; i < CHANNEL_COUNT; i++)
+    {
+        if (strcmp(serial, channels[i].serial) == 0)
+        {
+            channels[i].fault = fault;
+        }
+    }
 }
 
 /* FTCSPI */
@@ -513,12 +552,30 @@ DWORD I2C_InitChannel(void *handle, const channel_config *config)
     return STATUS_OK;
 }
 
+/* A start addresses the slave; a transfer with neither a start nor an addressed slave moves
+   nothing. A stop releases the bus, except after a read whose last byte was ACKed: the slave
+   then goes on driving the data line and misses the stop. */
+static DWORD begin_transfer(channel *c, DWORD options, DWORD *transferred)
+{
+    *transferred = 0;
+    if (options & I2C_START_BIT)
+    {
+        c->transaction = 1;
+    }
+    return c->transaction ? STATUS_OK : STATUS_NOT_FOUND;
+}
+
 DWORD I2C_DeviceWrite(void *handle, DWORD address, DWORD count, const uint8_t *buffer,
                       DWORD *transferred, DWORD options)
 {
     CHANNEL_OR_RETURN(c, handle);
+    if (begin_transfer(c, options, transferred) != STATUS_OK)
+    {
+        return STATUS_NOT_FOUND;
+    }
     push(&c->slave, buffer, count);
     *transferred = count;
+    c->transaction = !(options & I2C_STOP_BIT);
     return STATUS_OK;
 }
 
@@ -526,8 +583,13 @@ DWORD I2C_DeviceRead(void *handle, DWORD address, DWORD count, uint8_t *buffer,
                      DWORD *transferred, DWORD options)
 {
     CHANNEL_OR_RETURN(c, handle);
+    if (begin_transfer(c, options, transferred) != STATUS_OK)
+    {
+        return STATUS_NOT_FOUND;
+    }
     take_from_slave(c, buffer, count);
     *transferred = count;
+    c->transaction = !(options & I2C_STOP_BIT) || !(options & I2C_NACK_LAST_BYTE);
     return STATUS_OK;
 }
 

@@ -35,17 +35,24 @@ namespace FtdiWrapper.Tests
             var port = new FtdiPortSerialPort("FTSTUB1B", 9600, 8, 0, 0);
             port.InitDevice();
             port.Write(new byte[] { 0x41, 0x42, 0x43 }, 3);
-            // One spare byte follows the bytes read.
-            Assert.Equal(new byte[] { 0x41, 0x42, 0x43, 0x00 }, port.ReadBytes(3));
+            Assert.Equal(new byte[] { 0x41, 0x42, 0x43 }, port.ReadBytes(3));
+            // A read that times out gives only the bytes that came.
+            port.Write(new byte[] { 0x44 }, 1);
+            Assert.Equal(new byte[] { 0x44 }, port.ReadBytes(3));
             port.Close();
         }
 
         [Fact]
-        public void SerialPortRefusesWorkBeforeInitDevice()
+        public void SerialPortRefusesWorkBeforeInitDeviceAndReportsAShortWrite()
         {
             var port = new FtdiPortSerialPort("FTSTUB1B", 9600, 8, 0, 0);
             Assert.ThrowsAny<Exception>(() => port.Write(new byte[] { 0x41 }, 1));
             Assert.ThrowsAny<Exception>(() => port.ReadBytes(1));
+
+            port.InitDevice();
+            StandIn.FTSTUB_SetFault("FTSTUB1B", StandIn.ShortWrite);
+            Assert.ThrowsAny<Exception>(() => port.Write(new byte[] { 0x41, 0x42 }, 2));
+            port.Close();
         }
 
         [Fact]
@@ -54,6 +61,7 @@ namespace FtdiWrapper.Tests
             var port = new FtdiPort();
             var lease = (ILease)port.InitializeLifetimeService();
             Assert.Equal(TimeSpan.Zero, lease.InitialLeaseTime);
+            Assert.True(Task.Run(() => { port.Wait(); port.Wait(); }).Wait(5000));
 
             port.SetBusy();
             Task waiter = Task.Run(() => port.Wait());

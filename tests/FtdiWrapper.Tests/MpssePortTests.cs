@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Intel.GALDETRO.Wrappers.FtdiWrapper;
 using Xunit;
 
@@ -30,6 +32,10 @@ namespace FtdiWrapper.Tests
             bool state = false;
             Assert.Equal(FTDI2XX.FT_STATUS.FT_OK, port.ReadDataBit(false, ref state, 4));
             Assert.True(state);
+            // A pin of the high byte is set on the high byte's own image, not the low byte's.
+            Assert.Equal(FTDI2XX.FT_STATUS.FT_OK, port.SetPinDirection(true, true, 7));
+            Assert.Equal(FTDI2XX.FT_STATUS.FT_OK, port.SetPin(true, true, 7));
+            Assert.Equal(0x80, port.ReadPort(true));
 
             Assert.Equal(FTDI2XX.FT_STATUS.FT_OK, port.SetPinsDirectionGroup(true, 0x00, 0x0F));
             Assert.Equal(FTDI2XX.FT_STATUS.FT_OK, port.SetPinsGroup(true, 0x05, 0x0F));
@@ -41,6 +47,50 @@ namespace FtdiWrapper.Tests
 
             port.Close();
             Assert.Null(port.DeviceHandler);
+        }
+
+        [Fact]
+        public void PinSetsAndPortReadsFromTwoThreadsKeepTheirCommandsApart()
+        {
+            var port = OpenSpi();
+            port.SetPinsGroup(true, 0x05, 0x0F);
+            bool done = false;
+            Task sets = Task.Run(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    Assert.Equal(FTDI2XX.FT_STATUS.FT_OK, port.SetPinsGroup(true, 0x05, 0x0F));
+                }
+            });
+            try
+            {
+                for (int i = 0; i < 50; i++)
+                {
+                    Assert.Equal(0x05, port.ReadPort(true));
+                }
+            }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                sets.Wait();
+            }
+            port.Close();
+        }
+
+        [Fact]
+        public void ReadsFromADeviceThatStopsAnsweringEndWithAnError()
+        {
+            var port = OpenSpi();
+            StandIn.FTSTUB_SetFault("FTSTUB1A", StandIn.Silent);
+            Assert.ThrowsAny<Exception>(() => port.ReadPort(false));
+
+            byte[] control = new byte[0];
+            byte[] read = new byte[1];
+            int count = 0;
+            Task<uint> spiRead = Task.Run(() => port.SpiRead(0, 0, 0, 1, 1, 0, ref control, 0, 8, ref read, ref count));
+            Assert.True(spiRead.Wait(5000));
+            Assert.Equal(17u, spiRead.Result);
+            port.Close();
         }
 
         [Fact]
@@ -115,6 +165,25 @@ namespace FtdiWrapper.Tests
             port.SetI2cClock(400);
             port.SpiIsolate(true);
             Assert.Equal(0x10, port.ReadPort(false) & 0x10);
+            port.Close();
+        }
+
+        [Fact]
+        public void I2cAckBitReadsTheReleasedDataLine()
+        {
+            var port = new FtdiPortI2C("FTSTUB1A");
+            port.InitDevice();
+            StandIn.FTSTUB_SetFault("FTSTUB1A", StandIn.NoSlave);
+            port.SendStart();
+            port.SendByteAndCheckACK(0xA0);
+            Assert.Equal(FTDI2XX.FT_STATUS.FT_OK, port.SendCommandToDevice());
+
+            byte[] ack = new byte[2];
+            uint read = 0;
+            port.DeviceHandler.Read(ack, 2, ref read);
+            // No slave pulls the line low, so the bit reads as a NACK.
+            Assert.Equal(1u, read);
+            Assert.Equal(0xFF, ack[0]);
             port.Close();
         }
 

@@ -156,9 +156,12 @@ namespace FtdiWrapper.Tests
             Assert.Equal(2u, transferred);
             byte[] read = new byte[2];
             transferred = 0;
-            Assert.Equal(0u, LibMPSSEWrapper.DeviceRead(handle, 0x50, 2, read, ref transferred, LibMPSSEWrapper.I2C_TRANSFER_OPTIONS_STOP_BIT));
+            uint options = LibMPSSEWrapper.I2C_TRANSFER_OPTIONS_START_BIT | LibMPSSEWrapper.I2C_TRANSFER_OPTIONS_STOP_BIT | LibMPSSEWrapper.I2C_TRANSFER_OPTIONS_NACK_LAST_BYTE;
+            Assert.Equal(0u, LibMPSSEWrapper.DeviceRead(handle, 0x50, 2, read, ref transferred, options));
             Assert.Equal(2u, transferred);
             Assert.Equal(data, read);
+            // The stop released the bus: a read with no start of its own reaches no slave.
+            Assert.NotEqual(0u, LibMPSSEWrapper.DeviceRead(handle, 0x50, 1, read, ref transferred, 0));
             Assert.Equal(0u, LibMPSSEWrapper.CloseChannel(handle));
         }
     }
