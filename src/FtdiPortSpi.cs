@@ -245,20 +245,17 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
             }
 
             uint bytesAvailable = 0u;
-            uint lastAvailable = 0u;
             int idlePolls = 0;
             // Polls until the expected count is queued, the status call fails, or no new byte
             // arrives in ten polls 10 ms apart (the 100 ms read timeout that InitDevice sets).
-            do
+            ftStatus = DeviceHandler.GetRxBytesAvailable(ref bytesAvailable);
+            while (bytesAvailable < bytesExpected && ftStatus == FTDI2XX.FT_STATUS.FT_OK && idlePolls < 10)
             {
+                uint lastAvailable = bytesAvailable;
+                Thread.Sleep(10);
                 ftStatus = DeviceHandler.GetRxBytesAvailable(ref bytesAvailable);
                 idlePolls = bytesAvailable > lastAvailable ? 0 : idlePolls + 1;
-                lastAvailable = bytesAvailable;
-                if (bytesAvailable < bytesExpected && ftStatus == FTDI2XX.FT_STATUS.FT_OK)
-                {
-                    Thread.Sleep(10);
-                }
-            } while (bytesAvailable < bytesExpected && ftStatus == FTDI2XX.FT_STATUS.FT_OK && idlePolls < 10);
+            }
 
             uint bytesRead = 0u;
             // Bytes already waiting ahead of this reply are read off and dropped. Only the last

@@ -568,10 +568,12 @@ static DWORD begin_transfer(channel *c, DWORD options, DWORD *transferred)
 DWORD I2C_DeviceWrite(void *handle, DWORD address, DWORD count, const uint8_t *buffer,
                       DWORD *transferred, DWORD options)
 {
+    DWORD status;
     CHANNEL_OR_RETURN(c, handle);
-    if (begin_transfer(c, options, transferred) != STATUS_OK)
+    status = begin_transfer(c, options, transferred);
+    if (status != STATUS_OK)
     {
-        return STATUS_NOT_FOUND;
+        return status;
     }
     push(&c->slave, buffer, count);
     *transferred = count;
@@ -582,10 +584,12 @@ DWORD I2C_DeviceWrite(void *handle, DWORD address, DWORD count, const uint8_t *b
 DWORD I2C_DeviceRead(void *handle, DWORD address, DWORD count, uint8_t *buffer,
                      DWORD *transferred, DWORD options)
 {
+    DWORD status;
     CHANNEL_OR_RETURN(c, handle);
-    if (begin_transfer(c, options, transferred) != STATUS_OK)
+    status = begin_transfer(c, options, transferred);
+    if (status != STATUS_OK)
     {
-        return STATUS_NOT_FOUND;
+        return status;
     }
     take_from_slave(c, buffer, count);
     *transferred = count;
