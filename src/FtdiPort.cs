@@ -117,7 +117,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// Guards only the write to the device; the shared byte counters and buffers are still
         /// touched outside this lock by AddToBuffer and the reset after it.
         /// </summary>
-        private object SendCommmandLock = new object();
+        private object SendCommandLock = new object();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="FtdiPort"/> class. Basic class for handling FTDI devices via FTD2XX driver. It creates a new instance of <see cref="FTDI2XX"/>.
@@ -333,7 +333,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         {
             FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OTHER_ERROR;
 
-            lock (SendCommmandLock)
+            lock (SendCommandLock)
             {
                 // An empty send is treated as a caller error and throws, unlike
                 // SendCommandToDevice_Ex which only returns an error code.
@@ -369,7 +369,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         {
             FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OTHER_ERROR;
 
-            lock (SendCommmandLock)
+            lock (SendCommandLock)
             {
                 if (dwNumBytesToSend == 0)
                 {

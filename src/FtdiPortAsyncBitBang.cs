@@ -34,26 +34,26 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         {
             base.InitDevice();
 
-            FTDI2XX.FT_STATUS ftSatus = FTDI2XX.FT_STATUS.FT_OK;
+            FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OK;
 
             // Statuses are OR-ed, so any failing step makes the total non-OK, though the failing
             // call cannot be told from the combined value.
-            ftSatus |= DeviceHandler.ResetDevice();
-            ftSatus |= DeviceHandler.Purge((UInt32)(FTDI2XX.FT_PURGE.FT_PURGE_RX));
-            ftSatus |= DeviceHandler.Purge((UInt32)(FTDI2XX.FT_PURGE.FT_PURGE_TX));
-            ftSatus |= DeviceHandler.InTransferSize((UInt32)(65536));
-            ftSatus |= DeviceHandler.SetCharacters(0, false, 0, false);
-            ftSatus |= DeviceHandler.SetTimeouts(1000, 1000);
-            ftSatus |= DeviceHandler.SetLatency(16);
-            ftSatus |= DeviceHandler.SetBaudRate(115200);
+            ftStatus |= DeviceHandler.ResetDevice();
+            ftStatus |= DeviceHandler.Purge((UInt32)(FTDI2XX.FT_PURGE.FT_PURGE_RX));
+            ftStatus |= DeviceHandler.Purge((UInt32)(FTDI2XX.FT_PURGE.FT_PURGE_TX));
+            ftStatus |= DeviceHandler.InTransferSize((UInt32)(65536));
+            ftStatus |= DeviceHandler.SetCharacters(0, false, 0, false);
+            ftStatus |= DeviceHandler.SetTimeouts(1000, 1000);
+            ftStatus |= DeviceHandler.SetLatency(16);
+            ftStatus |= DeviceHandler.SetBaudRate(115200);
             // Mask 0 makes every pin an input until a later direction command sets outputs.
-            ftSatus |= DeviceHandler.SetBitMode(0, (byte)FTDI2XX.FT_BIT_MODES.FT_BIT_MODE_ASYNC_BITBANG);
+            ftStatus |= DeviceHandler.SetBitMode(0, (byte)FTDI2XX.FT_BIT_MODES.FT_BIT_MODE_ASYNC_BITBANG);
 
-            if (ftSatus != FTDI2XX.FT_STATUS.FT_OK)
+            if (ftStatus != FTDI2XX.FT_STATUS.FT_OK)
             {
                 // Close is never called here and the device stays open; both placeholders print
                 // the same status.
-                throw new Exception(String.Format("Error in initializing the ASYNC_BIT_BANG {0}, DeviceHandler.Close() is successful - {0}", ftSatus));
+                throw new Exception(String.Format("Error in initializing the ASYNC_BIT_BANG {0}, DeviceHandler.Close() is successful - {0}", ftStatus));
             }
         }
 

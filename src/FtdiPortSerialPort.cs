@@ -27,7 +27,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// <summary>
         /// 300  is a miliseconds for sleep after operation.
         /// </summary>
-        private const int FT_SLEEP_MILISEC = 300;
+        private const int FT_SLEEP_MILLISEC = 300;
         /// <summary>
         /// FlowControl is 2 bytes is None.
         /// </summary>
@@ -42,7 +42,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         private int dataBits = 8;
         #endregion
 
-        #region Constractor
+        #region Constructor
         /// <summary>
         /// Initializes a new instance of the <see cref="FtdiPortSerialPort"/> class.
         /// </summary>
@@ -73,13 +73,13 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         {
             base.InitDevice();
 
-            FTDI2XX.FT_STATUS ftSatus = FTDI2XX.FT_STATUS.FT_OK;
+            FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OK;
 
             // A 300 ms pause after opening, before any port setting, gives the device time to
             // settle.
-            System.Threading.Thread.Sleep(FT_SLEEP_MILISEC);
-            ftSatus = DeviceHandler.SetBaudRate((uint)baudRate);
-            if (ftSatus != FTDI2XX.FT_STATUS.FT_OK)
+            System.Threading.Thread.Sleep(FT_SLEEP_MILLISEC);
+            ftStatus = DeviceHandler.SetBaudRate((uint)baudRate);
+            if (ftStatus != FTDI2XX.FT_STATUS.FT_OK)
             {
                 // Each failing step closes the device before throwing, so a failed init leaves no
                 // open handle.
@@ -88,21 +88,21 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
                 throw new Exception(
                     string.Format(
                     "FTDI2XX Error in MCU_Card myFtdiDeviceA.SetBaudRate {0}. ftStatus = {1}",
-                    baudRate, ftSatus));
+                    baudRate, ftStatus));
             }
             // Values pass straight to the driver as bytes, so they must already be the driver's
             // codes for word length, stop bits and parity.
-            ftSatus = DeviceHandler.SetDataCharacteristics((byte)dataBits, (byte)stopBits, (byte)parityBits);
-            if (ftSatus != FTDI2XX.FT_STATUS.FT_OK)
+            ftStatus = DeviceHandler.SetDataCharacteristics((byte)dataBits, (byte)stopBits, (byte)parityBits);
+            if (ftStatus != FTDI2XX.FT_STATUS.FT_OK)
             {
                 DeviceHandler.Close();
                 throw new Exception( 
                     string.Format(
                     "FTDI2XX Error in MCU_Card myFtdiDeviceA.SetDataCharacteristics DataBits={0}, StopBits={1}, ParityBits={2} ftStatus = {3}",
-                    dataBits, stopBits, parityBits, ftSatus));
+                    dataBits, stopBits, parityBits, ftStatus));
             }
-            ftSatus = DeviceHandler.SetFlowControl(FT_FLOW_NONE, FT_XON, FT_XOFF);
-            if (ftSatus != FTDI2XX.FT_STATUS.FT_OK)
+            ftStatus = DeviceHandler.SetFlowControl(FT_FLOW_NONE, FT_XON, FT_XOFF);
+            if (ftStatus != FTDI2XX.FT_STATUS.FT_OK)
             {
                 DeviceHandler.Close();
                 throw new Exception(
@@ -112,8 +112,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
             }
             // 100 ms read and write timeouts make ReadBytes return early with fewer bytes instead
             // of blocking.
-            ftSatus = DeviceHandler.SetTimeouts(FT_TOUT, FT_TOUT);
-            if (ftSatus != FTDI2XX.FT_STATUS.FT_OK)
+            ftStatus = DeviceHandler.SetTimeouts(FT_TOUT, FT_TOUT);
+            if (ftStatus != FTDI2XX.FT_STATUS.FT_OK)
             {
                 DeviceHandler.Close();
                 throw new Exception(

@@ -38,7 +38,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// I2C_GetErrorCodeString can turn into text.
         /// </summary>
         [DllImport("ftci2c.dll", EntryPoint = "I2C_GetDllVersion", CallingConvention = CallingConvention.Cdecl)]
-        public static extern uint GetDllVersion(byte[] pDllVersion, uint buufferSize);
+        public static extern uint GetDllVersion(byte[] pDllVersion, uint bufferSize);
 
         [DllImport("ftci2c.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern uint I2C_GetErrorCodeString(string language, uint statusCode, byte[] pErrorMessage, uint bufferSize);

@@ -41,8 +41,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         const uint SPIERALCmdIndex = 2;
 
         const uint MAX_SPI_93LC56_CHIP_SIZE_IN_WORDS = 128;
-        const uint NUM_93LC56B_CMD_CONTOL_BITS = 11;
-        const uint NUM_93LC56B_CMD_CONTOL_BYTES = 2;
+        const uint NUM_93LC56B_CMD_CONTROL_BITS = 11;
+        const uint NUM_93LC56B_CMD_CONTROL_BYTES = 2;
 
         const uint NUM_93LC56B_CMD_DATA_BITS = 16;
         const uint NUM_93LC56B_CMD_DATA_BYTES = 2;
@@ -245,7 +245,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// </summary>
         [DllImport("ftcspi.dll", EntryPoint = "SPI_GetDllVersion", CallingConvention = CallingConvention.Cdecl)]
         static extern uint GetDllVersion(byte[] pDllVersion,
-                                         uint buufferSize);
+                                         uint bufferSize);
 
         [DllImport("ftcspi.dll", CallingConvention = CallingConvention.Cdecl)]
         static extern uint SPI_GetErrorCodeString(string language,
