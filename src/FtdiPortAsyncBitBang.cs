@@ -41,7 +41,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
             ftStatus |= DeviceHandler.ResetDevice();
             ftStatus |= DeviceHandler.Purge((UInt32)(FTDI2XX.FT_PURGE.FT_PURGE_RX));
             ftStatus |= DeviceHandler.Purge((UInt32)(FTDI2XX.FT_PURGE.FT_PURGE_TX));
-            ftStatus |= DeviceHandler.InTransferSize((UInt32)(65536));
+            ftStatus |= DeviceHandler.InTransferSize(65536);
             ftStatus |= DeviceHandler.SetCharacters(0, false, 0, false);
             ftStatus |= DeviceHandler.SetTimeouts(1000, 1000);
             ftStatus |= DeviceHandler.SetLatency(16);

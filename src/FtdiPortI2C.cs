@@ -9,11 +9,10 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper {
     /// </summary>
     [Serializable]
     public class FtdiPortI2C : FtdiPort {
-        private const byte FTDI_CMD_Set_Data_bits_LowByte = 128;
-        private const byte MSB_FALLING_EDGE_CLOCK_BYTE_OUT = 17;
-        private const byte MSB_RISING_EDGE_CLOCK_BIT_IN = 34;
-        private const byte MSB_FALLING_EDGE_CLOCK_BIT_OUT = 19;
-        private const byte MSB_RISING_EDGE_CLOCK_BYTE_IN = 32;
+        private const byte MSB_FALLING_EDGE_CLOCK_BYTE_OUT = 0x11;
+        private const byte MSB_RISING_EDGE_CLOCK_BIT_IN = 0x22;
+        private const byte MSB_FALLING_EDGE_CLOCK_BIT_OUT = 0x13;
+        private const byte MSB_RISING_EDGE_CLOCK_BYTE_IN = 0x20;
         public FtdiPortI2C() {
             Mode = Mode.I2C;
         }
@@ -35,8 +34,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper {
             uint divisor = 0x012a; //Set by experiment to be 299khz -> 300khz 
 
             ftStatus |= DeviceHandler.ResetDevice();
-            ftStatus |= DeviceHandler.Purge(1);
-            ftStatus |= DeviceHandler.Purge(2);
+            ftStatus |= DeviceHandler.Purge((uint)FTDI2XX.FT_PURGE.FT_PURGE_RX);
+            ftStatus |= DeviceHandler.Purge((uint)FTDI2XX.FT_PURGE.FT_PURGE_TX);
             ftStatus |= DeviceHandler.InTransferSize(65536);
             ftStatus |= DeviceHandler.SetCharacters(0, false, 0, false);
             ftStatus |= DeviceHandler.SetTimeouts(1000, 1000);
@@ -78,12 +77,12 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper {
             try
             {
 
-                // 208 is 0xD0, so bits 4, 6 and 7 are outputs and bits 0-3 are inputs.
-                globalCurrentDirection = 208;
+                // 0xD0 makes bits 4, 6 and 7 outputs and bits 0-3 inputs.
+                globalCurrentDirection = 0xD0;
                 var ret = ReadPort(false);
-                // 55 is 0x37 and keeps bits 0-2, 4 and 5. Bit 3 starts low, and bits 6 and 7 are
+                // 0x37 keeps bits 0-2, 4 and 5. Bit 3 starts low, and bits 6 and 7 are
                 // rebuilt from the two switch reads below.
-                globalCurrentState = (byte)(ret & 55);
+                globalCurrentState = (byte)(ret & 0x37);
                 var bit_state = false;
                 ftStatus = ReadDataBit(false, ref bit_state, 6);
                 if (ftStatus != FTDI2XX.FT_STATUS.FT_OK)

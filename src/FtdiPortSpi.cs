@@ -66,8 +66,8 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
             // The reset and both purges must come before the mode switch, so that no stale bytes
             // are left to be read as MPSSE replies.
             ftStatus |= DeviceHandler.ResetDevice();
-            ftStatus |= DeviceHandler.Purge(1u);
-            ftStatus |= DeviceHandler.Purge(2u);
+            ftStatus |= DeviceHandler.Purge((uint)FTDI2XX.FT_PURGE.FT_PURGE_RX);
+            ftStatus |= DeviceHandler.Purge((uint)FTDI2XX.FT_PURGE.FT_PURGE_TX);
             ftStatus |= DeviceHandler.InTransferSize(65536u);
             ftStatus |= DeviceHandler.SetCharacters(0, false, 0, false);
             // The long timeouts cover setup only. They are tightened to 100 ms once MPSSE mode is
