@@ -76,7 +76,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// <summary>
         /// Array representing the state of the AC switches: true stands for open, false - close.
         /// </summary>
-        public bool[] AC_Switch_state = new bool[2];
+        public bool[] AC_Switch_state = new bool[AC_SWITCH_NUMBER];
 
         /// <summary>
         /// FTDI device output buffer for sending commands.

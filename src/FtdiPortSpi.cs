@@ -209,7 +209,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
         /// D2XX status of the last read. ReadDataBuffer must hold at least ceil(dwNumDataBitsToRead
         /// / 8) bytes.
         /// </summary>
-        public uint SpiRead(int chipSelect, int bchipSelectActiveState, int bclockStartState, int bClockInDataBitsMSBFirst, int bClockInDataBitsPosEdge, int dwNumControlBitToWrite, ref byte[] WriteControlBufferA, int bWriteDataBits, int dwNumDataBitsToRead, ref byte[] ReadDataBuffer, ref int dwNumDataBytesReturned)
+        public uint SpiRead(int chipSelect, int bchipSelectActiveState, int bclockStartState, int bClockInDataBitsMSBFirst, int bClockInDataBitsPosEdge, int dwNumControlBitToWrite, ref byte[] WriteControlBuffer, int bWriteDataBits, int dwNumDataBitsToRead, ref byte[] ReadDataBuffer, ref int dwNumDataBytesReturned)
         {
             FTDI2XX.FT_STATUS ftStatus = FTDI2XX.FT_STATUS.FT_OTHER_ERROR;
             bool chipSelectActiveState = bchipSelectActiveState != 0;
@@ -228,7 +228,7 @@ namespace Intel.GALDETRO.Wrappers.FtdiWrapper
 
             SpiSetStartCondition(chipSelect, chipSelectActiveState, clockStartState);
             // Control bits go out on the edge opposite the one used to sample input.
-            SpiWriteControlBit(!posEdge, msbFirst, (uint)dwNumControlBitToWrite, ref WriteControlBufferA);
+            SpiWriteControlBit(!posEdge, msbFirst, (uint)dwNumControlBitToWrite, ref WriteControlBuffer);
             SpiReadCommand(clockStartState, msbFirst, posEdge, (uint)dwNumDataBitsToRead);
             SpiSetEndCondition(chipSelectActiveState, clockStartState);
             SendCommandToDevice();
